@@ -1,0 +1,12 @@
+using DorraBex.DataModel;
+
+namespace DorraBex.DataParse
+{
+    class DocListParser
+    {
+        public DocListParser()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace DorraBex
+{
+    /// <summary>
+    /// Which side wrote a message.
+    /// </summary>
+    public enum MsgSender
+    {
+        SENDER_DOCTOR,
+        SENDER_GUEST
+    }
+}
