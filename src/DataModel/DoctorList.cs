@@ -3,7 +3,6 @@ using System.Timers;
 using System;
 using DorraBex.control;
 using System.Windows.Forms;
-using WindowsFormsApplication;
 
 namespace DorraBex.DataModel
 {

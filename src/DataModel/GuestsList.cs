@@ -27,7 +27,7 @@ namespace DorraBex.DataModel
         }
 
         /// <summary>
-        /// Adds a guest or refreshes one with the same id; prevDocid is not applied, so the
+        /// Adds a guest or refreshes one with the same id; a new guest gets prevDocid, while the
         /// previous doctor and reply flag of an existing guest stay as they were.
         /// </summary>
         public Guest addGuest(string name, string id, string presence, string docid, string bid, string prevDocid="")
@@ -42,6 +42,7 @@ namespace DorraBex.DataModel
                 newGuest.setPresence(presence);
                 newGuest.setDocid(docid);
                 newGuest.setBid(bid);
+                newGuest.setPrevDocid(prevDocid);
                 lst.Add(newGuest);
                 return newGuest;
             }

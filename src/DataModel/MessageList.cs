@@ -196,6 +196,12 @@ namespace DorraBex.DataModel
             mr.iscommand = iscommand;
             this.Add(mr);
             this.Sort();
+            if (is_new && OnHasNewMsgChanged != null)
+            {
+                dataEventArgs e = new dataEventArgs();
+                e.value = mr;
+                OnHasNewMsgChanged(this, e);
+            }
         }
         public bool setLstTimestamp(long ts)
         {

@@ -108,6 +108,8 @@ namespace DorraBex.Tools
                         else
                         {
                             param.times += 1;
+                            // The response is closed first so that its connection is free for the retry.
+                            wr.Close();
                             doRequest(param);
                         }
                         return;
@@ -185,6 +187,8 @@ namespace DorraBex.Tools
                         else
                         {
                             param.times += 1;
+                            // The response is closed first so that its connection is free for the retry.
+                            wr.Close();
                             doRequest(param);
                         }
                         return;

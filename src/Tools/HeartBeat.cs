@@ -1,4 +1,3 @@
-using DorraBex.PlatformService;
 using CommonTools;
 
 namespace DorraBex.Tools
