@@ -53,7 +53,7 @@ namespace DorraBex.Example
             bottom.Controls.Add(button("发送图片", btn_image_Click));
             Panel right = new Panel { Dock = DockStyle.Right, Width = 220 };
             search.Dock = DockStyle.Top;
-            search.TextChanged += (s, e) => DicList.getDicList().displaySearchResult(search.Text, results);
+            search.TextChanged += (s, e) => showSearch();
             results.Dock = DockStyle.Fill;
             results.ShowNodeToolTips = true;
             right.Controls.Add(results);
@@ -106,8 +106,14 @@ namespace DorraBex.Example
                 {
                     DicList.getDicList().Clear();
                     DicList.getDicList().loadDic((string)e.value);
-                    DicList.getDicList().displaySearchResult(search.Text, results);
+                    showSearch();
                 }), true);
+        }
+
+        private void showSearch()
+        {
+            DicList.getDicList().displaySearchResult(search.Text, results);
+            results.ExpandAll();
         }
 
         private void btn_dic_Click(object sender, EventArgs e)
