@@ -58,7 +58,7 @@ namespace DorraBex.Tests
         [Fact]
         public void WebRequestRetriesAnUnexpectedStatusThenGivesUp()
         {
-            using (TestListener server = new TestListener((ctx, body) => { ctx.Response.StatusCode = 202; ctx.Response.ContentLength64 = 0; }))
+            using (TestListener server = new TestListener((ctx, body) => ctx.Response.StatusCode = 202))
             {
                 dataEventArgs e = post(server.url + "busy", true);
                 Assert.Equal("server error", e.state);
