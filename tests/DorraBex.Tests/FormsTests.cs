@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -23,6 +24,28 @@ namespace DorraBex.Tests
             e.value = "<response><response_header><type>OK</type><notice exisit=\"false\"></notice></response_header><response_content>" +
                 content + "</response_content></response>";
             return e;
+        }
+
+        /// <summary>
+        /// Runs the call, closes the message box that it opens, and gives the box's caption.
+        /// </summary>
+        private static string closedMessageBox(Action call)
+        {
+            string caption = null;
+            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray())
+                    {
+                        caption = box.Text;
+                        box.Close();
+                    }
+                };
+                timer.Start();
+                call();
+            }
+            return caption;
         }
 
         private static DicForm loadedDicForm(out TreeListView tree)
@@ -95,6 +118,35 @@ namespace DorraBex.Tests
                 form.OnKillDicFinish(null, reply("<id>7</id>"));
                 Node item = Assert.Single(tree.Nodes.First().Nodes);
                 Assert.Equal("item_8", item.Tag);
+            }
+        }
+
+        [Fact]
+        public void DicFormSaysSoWhenTheLibraryFailsToLoad()
+        {
+            TreeListView tree;
+            using (DicForm form = loadedDicForm(out tree))
+            {
+                dataEventArgs e = new dataEventArgs();
+                e.state = "ok";
+                e.value = "<response><response_header><type>ERROR</type><notice exisit=\"true\">无权限</notice></response_header></response>";
+                Assert.Equal("词典", closedMessageBox(() => form.OnGetDicsFinished(null, e)));
+            }
+        }
+
+        [Fact]
+        public void ReplyDialogRefusesABlankTitleOrContentWithoutARequest()
+        {
+            using (DicItemDlgForm dlg = new DicItemDlgForm())
+            {
+                MethodInfo add = typeof(DicItemDlgForm).GetMethod("btn_add_Click", BindingFlags.NonPublic | BindingFlags.Instance);
+                foreach (string[] fields in new[] { new[] { " ", "请按时复诊" }, new[] { "复诊", "" } })
+                {
+                    field<TextBox>(dlg, "txt_title").Text = fields[0];
+                    field<TextBox>(dlg, "txt_content").Text = fields[1];
+                    Assert.Equal("错误", closedMessageBox(() => add.Invoke(dlg, new object[] { null, EventArgs.Empty })));
+                    Assert.True(field<Button>(dlg, "btn_add").Enabled);
+                }
             }
         }
 
