@@ -221,14 +221,16 @@ namespace DorraBex.DataModel
             //载入通用消息头
             if (shead.Equals("") || stail.Equals(""))
             {
-                FileStream fshead = new FileStream(Directory.GetCurrentDirectory() + "\\head.bin", FileMode.Open);
-                FileStream fstail = new FileStream(Directory.GetCurrentDirectory() + "\\tail.bin", FileMode.Open);
-                StreamReader srhead = new StreamReader(fshead);
-                StreamReader srtail = new StreamReader(fstail);
-                shead = srhead.ReadToEnd();
-                stail = srtail.ReadToEnd();
-                fshead.Close(); 
-                fstail.Close();
+                using (FileStream fshead = new FileStream(Directory.GetCurrentDirectory() + "\\head.bin", FileMode.Open))
+                using (FileStream fstail = new FileStream(Directory.GetCurrentDirectory() + "\\tail.bin", FileMode.Open))
+                {
+                    StreamReader srhead = new StreamReader(fshead);
+                    StreamReader srtail = new StreamReader(fstail);
+                    shead = srhead.ReadToEnd();
+                    stail = srtail.ReadToEnd();
+                    fshead.Close(); 
+                    fstail.Close();
+                }
             }
             string msgcon = "";
             foreach (MessageRec mr in this)

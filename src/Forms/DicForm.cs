@@ -7,6 +7,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Text;
+using System.Web;
 using System.Windows.Forms;
 
 namespace DorraBex.Forms
@@ -355,11 +356,11 @@ namespace DorraBex.Forms
 				"&docid=",
 				PersonalCfg.getPersonalCfg().docid.ToString(),
 				"&action=addsort&sort=",
-				value.Trim().Replace('<', '〈').Replace('>', '〉').Replace('%', '％').Replace('&', '＆').Replace('"', '“')
+				HttpUtility.UrlEncode(value.Trim().Replace('<', '〈').Replace('>', '〉').Replace('%', '％').Replace('&', '＆').Replace('"', '“'), Encoding.Default)
 			});
-			// The form body is built by plain concatenation and is not URL-encoded. That is why
-			// the name has '&' and '%' swapped for full-width forms: in x-www-form-urlencoded data
-			// they would split a field or start an escape. For example, "A&B" is sent as "A＆B".
+			// The form body is built by concatenation, with the name form-encoded, so no character
+			// of it can split a field or start an escape. The name also has '&', '%' and markup
+			// swapped for full-width forms: for example, "A&B" is kept as "A＆B".
 			Stream stream = new MemoryStream(Encoding.Default.GetBytes(data));
 			AsyncWebRequest asyncWebRequest = new AsyncWebRequest();
             // 向服务器端post请求，请求完成后执行OnAddGroupFinish方法
@@ -590,7 +591,7 @@ namespace DorraBex.Forms
 					"&docid=",
 					PersonalCfg.getPersonalCfg().docid.ToString(),
 					"&action=setsort&sort=",
-					value.Replace('&', '＆'),
+					HttpUtility.UrlEncode(value.Replace('&', '＆'), Encoding.Default),
 					"&sortid=",
 					focusedNode.Tag.ToString().Split(new char[]
 					{

@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Text;
 using System.IO;
+using System.Web;
 using DorraBex.DataModel;
 using DorraBex.Tools;
 using DorraBex.DataParse;
@@ -102,13 +103,13 @@ namespace DorraBex.Forms
             {
                 // Adding sends no id, because the server assigns it and returns it in the reply
                 // read by OnAddDicFinish.
-                request_data = "jid=" + PersonalCfg.getPersonalCfg().hospitaljid + "&docid=" + PersonalCfg.getPersonalCfg().docid + "&action=add&sortid=" + pid + "&name=" + txt_title.Text.Trim().Replace('<', '〈').Replace('>', '〉').Replace('%', '％').Replace('&', '＆').Replace('"', '“') + "&content=" + txt_content.Text.Replace('&', '＆');
+                request_data = "jid=" + PersonalCfg.getPersonalCfg().hospitaljid + "&docid=" + PersonalCfg.getPersonalCfg().docid + "&action=add&sortid=" + pid + "&name=" + HttpUtility.UrlEncode(txt_title.Text.Trim().Replace('<', '〈').Replace('>', '〉').Replace('%', '％').Replace('&', '＆').Replace('"', '“'), Encoding.Default) + "&content=" + HttpUtility.UrlEncode(txt_content.Text.Replace('&', '＆'), Encoding.Default);
             }
             else
             {
                 // Editing must carry the id of the existing item, which the caller sets before the
                 // form is shown.
-                request_data = "jid=" + PersonalCfg.getPersonalCfg().hospitaljid + "&docid=" + PersonalCfg.getPersonalCfg().docid + "&action=set&sortid=" + pid + "&name=" + txt_title.Text.Replace('&', '＆') + "&content=" + txt_content.Text.Trim().Replace('<', '〈').Replace('>', '〉').Replace('%', '％').Replace('&', '＆').Replace('"', '“') + "&id=" + id;
+                request_data = "jid=" + PersonalCfg.getPersonalCfg().hospitaljid + "&docid=" + PersonalCfg.getPersonalCfg().docid + "&action=set&sortid=" + pid + "&name=" + HttpUtility.UrlEncode(txt_title.Text.Trim().Replace('<', '〈').Replace('>', '〉').Replace('%', '％').Replace('&', '＆').Replace('"', '“'), Encoding.Default) + "&content=" + HttpUtility.UrlEncode(txt_content.Text.Replace('&', '＆'), Encoding.Default) + "&id=" + id;
             }
             //读取数据填表
 

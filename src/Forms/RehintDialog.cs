@@ -3,6 +3,8 @@
 using System;
 using System.Text;
 using System.IO;
+using System.Security;
+using System.Web;
 using System.Windows.Forms;
 using DorraBex.DataModel;
 using DorraBex.DataParse;
@@ -149,16 +151,16 @@ namespace DorraBex.Forms
         private void btn_confirm_Click(object sender, EventArgs e)
         {
             // Inputs and buttons stay disabled across both requests, the save and the chat
-            // notification. Only OnNotifyRehintComplated enables them again.
+            // notification. Only OnNotifyRehintComplated, or a failed save, enables them again.
             btn_confirm.Enabled = false;
             btn_cancel.Enabled = false;
             input_name.Enabled = false;
             input_text.Enabled = false;
 
             //action=set&jid=%s&tid=%d&nick=%s&comment=%s
-            string sData = "action=set&jid=" + jid + "&tid=" + tid + "&nick=" + input_name.Text.Replace('&', '？') + "&comment=" + input_text.Text.Replace('&', '？');
-            // '&' in the typed text is swapped for a full-width '？' above, so a nickname or note
-            // cannot split the form body into extra fields.
+            string sData = "action=set&jid=" + jid + "&tid=" + tid + "&nick=" + HttpUtility.UrlEncode(input_name.Text.Replace('&', '？'), Encoding.Default) + "&comment=" + HttpUtility.UrlEncode(input_text.Text.Replace('&', '？'), Encoding.Default);
+            // '&' in the typed text is swapped for a full-width '？' above, and the values are
+            // form-encoded, so a nickname or note cannot split the form body into extra fields.
             Stream requeststream = new MemoryStream(Encoding.Default.GetBytes(sData));
 
             AsyncWebRequest webrquest = new AsyncWebRequest();
@@ -186,12 +188,23 @@ namespace DorraBex.Forms
                 this.BeginInvoke(de, args);
                 return;//在该函数中保持和下面调用的连续性
             }
+            // A failed save sends no notice: the dialog stays open with the typed values.
+            HintPaser hintpaser = new HintPaser((string)e.value);
+            if (hintpaser.haserror)
+            {
+                MessageBox.Show("保存备注失败，请稍后重试...", "修改备注", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                btn_confirm.Enabled = true;
+                btn_cancel.Enabled = true;
+                input_name.Enabled = true;
+                input_text.Enabled = true;
+                return;
+            }
             // The notification travels only in extendednode, and message is left empty. The name
             // gets the same '&' replacement as the saved nickname, so the chat sees the value that
             // was stored.
             string extendnoStr = "<command>rehint</command>";
             extendnoStr += "<docid>" + DataModel.PersonalCfg.getPersonalCfg().docid + "</docid>";
-            extendnoStr += "<name>" + input_name.Text.Replace('&', '？') + "</name>";
+            extendnoStr += "<name>" + SecurityElement.Escape(input_name.Text.Replace('&', '？')) + "</name>";
             // The patient with this tid must be in the guest list, because its bid is read from
             // there.
             extendnoStr += "<bid>" + DataModel.GuestsList.getGuestList().getGuestById(this.tid).getBid() + "</bid>";
@@ -200,7 +213,7 @@ namespace DorraBex.Forms
             // tid serves as the patient's chat user name and hospitaljid as the sender, both on
             // the same chat domain.
             string sData = "fromjid=" + DataModel.PersonalCfg.getPersonalCfg().hospitaljid + "@im.clinic-portal.example" + "&tojid=" + tid + "@im.clinic-portal.example" +
-            "&message=&extendednode=" + extendnoStr;
+            "&message=&extendednode=" + HttpUtility.UrlEncode(extendnoStr, Encoding.Default);
             Stream requeststream = new MemoryStream(Encoding.Default.GetBytes(sData));
             AsyncWebRequest webrquest = new AsyncWebRequest();
 

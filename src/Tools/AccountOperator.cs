@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace DorraBex.Tools {
     /// <summary>
@@ -65,6 +67,11 @@ namespace DorraBex.Tools {
                     while (result.Read()) {
                         var username = result.GetString(0);
                         var password = result.GetString(1);
+                        //密码以当前用户的DPAPI加密保存，解不开的是旧文件里的明文
+                        try {
+                            password = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(password) , null , DataProtectionScope.CurrentUser));
+                        } catch (Exception) {
+                        }
                         var rem = result.GetBoolean(2);
                         var def = result.GetBoolean(3);
                         UserAccount ua = new UserAccount();
@@ -110,19 +117,28 @@ namespace DorraBex.Tools {
             ua.password = password;
             ua.isrem = isrem;
             ua.isdefault = isdefault;
-            _list.Add(ua);
+            //新的默认选项取代原来的
+            if (isdefault) {
+                SqlLiteOperator def = new SqlLiteOperator("houseware.bin" , "update account set is_default=0");
+                def.init();
+                bool cleared = def.statu && def.ExecuteWithoutResult();
+                def.close();
+                if (!cleared) return false;
+                foreach (UserAccount other in _list) other.isdefault = false;
+            }
             //保存文件
             SqlLiteOperator slo = new SqlLiteOperator("houseware.bin" , "insert into account(username,password,rem,is_default) values(@username,@password," + (isrem ? "1" : "0") + "," + (isdefault ? "1" : "0") + ")");
             slo.init();
             if (!slo.statu) return false;
             slo.addParameter("@username" , username ?? "");
-            slo.addParameter("@password" , password ?? "");
+            slo.addParameter("@password" , password == null ? "" : Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password) , null , DataProtectionScope.CurrentUser)));
             bool result = slo.ExecuteWithoutResult();
             if (!result) {
                 slo.close();
                 return false;
             }
             slo.close();
+            _list.Add(ua);
             return true;
         }
         public List<UserAccount> getLst() {

@@ -176,21 +176,15 @@ namespace DorraBex.Tools
                     }
                     catch (Exception ex)
                     {
-                        if (param.times >= 3)
-                        {
-                            Console.WriteLine(ex.Message);
-                            arg1.state = "server error";
-                            arg1.value = "";
-                            param.data.Close();
-                            param.callback(null, arg1);
-                        }
-                        else
-                        {
-                            param.times += 1;
-                            // The response is closed first so that its connection is free for the retry.
-                            wr.Close();
-                            doRequest(param);
-                        }
+                        // The server has taken the post by now, so it is not sent again. A state that is
+                        // already set means the reply was read and the callback itself threw: it is not
+                        // called a second time.
+                        Console.WriteLine(ex.Message);
+                        if (arg1.state != null) return;
+                        arg1.state = "server error";
+                        arg1.value = "";
+                        param.data.Close();
+                        param.callback(null, arg1);
                         return;
                     }
                 }

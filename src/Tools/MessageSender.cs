@@ -2,6 +2,8 @@ using System;
 using System.Text;
 using DorraBex.DataModel;
 using System.IO;
+using System.Security;
+using System.Web;
 
 namespace DorraBex.Tools
 {
@@ -30,6 +32,7 @@ namespace DorraBex.Tools
         private string fixMsg(string msg)
         {
             string rv = msg;           
+            if (rv == null) return rv;
             rv = rv.Replace('<', '[');
             rv = rv.Replace('>', ']');
             return rv;
@@ -45,13 +48,14 @@ namespace DorraBex.Tools
 
             string info = "<command>chat</command>" +
                             "<docid>" + PersonalCfg.getPersonalCfg().docid + "</docid>" +
-                            "<name>" + GuestsList.getGuestList().getGuestById(guestid).getName().Replace('&', '？') + "</name>" +
+                            "<name>" + SecurityElement.Escape(GuestsList.getGuestList().getGuestById(guestid).getName().Replace('&', '？')) + "</name>" +
                             "<bid>" + bid + "</bid>" +
                             "<isdoc>true</isdoc>" + (is_auto ? "<autoreply>true</autoreply>" : "");
                           
+            //字段值按表单编码，文字中的&、+、%不会截断或改变字段
             string body = "fromjid=" + PersonalCfg.getPersonalCfg().hospitaljid +
                             "@im.reception.example&tojid=" + guestid + "@im.reception.example&message=" +
-                            sendmsg + "&extendednode=" + info;
+                            HttpUtility.UrlEncode(sendmsg, Encoding.Default) + "&extendednode=" + HttpUtility.UrlEncode(info, Encoding.Default);
 
             Stream stream = new MemoryStream(Encoding.Default.GetBytes(body));
             AsyncWebRequest request = new AsyncWebRequest();
@@ -118,8 +122,9 @@ namespace DorraBex.Tools
                 int sidx = rstr.IndexOf("\",");
                 int idx1 = rstr.IndexOf("\"message\":\"");
                 int sidx1 = rstr.IndexOf("\"}");
-                string status=rstr.Substring(idx+11, sidx-idx-11);
-                string message = rstr.Substring(idx1 + 11, sidx1 - idx1 - 11);
+                //缺少标记的回复当作上传失败
+                string status = idx < 0 || sidx < idx + 11 ? "" : rstr.Substring(idx+11, sidx-idx-11);
+                string message = idx1 < 0 || sidx1 < idx1 + 11 ? "" : rstr.Substring(idx1 + 11, sidx1 - idx1 - 11);
                 if(!status.Equals("200"))
                 {
                     dataEventArgs args=new dataEventArgs();

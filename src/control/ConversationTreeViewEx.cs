@@ -12,9 +12,15 @@ namespace DorraBex.control
         {
 
         }
+        //上次选中的节点和它原来的背景色
+        private TreeNode lastSelected;
+        private Color lastBackColor;
         protected override void OnAfterSelect(TreeViewEventArgs e)
         {
             base.OnAfterSelect(e);
+            if (lastSelected != null) lastSelected.BackColor = lastBackColor;
+            lastSelected = e.Node;
+            lastBackColor = e.Node.BackColor;
             e.Node.BackColor = Color.FromArgb(51, 153, 255);
         }
         //用来响应doctor改变presence用的

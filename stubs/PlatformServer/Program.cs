@@ -87,7 +87,7 @@ namespace PlatformServer
         }
 
         /// <summary>
-        /// Bodies are key=value pairs joined by '&amp;', not URL-encoded.
+        /// Bodies are key=value pairs joined by '&amp;', form-encoded where the client encodes them.
         /// </summary>
         private static Dictionary<string, string> form(MemoryStream body)
         {
@@ -95,7 +95,7 @@ namespace PlatformServer
             foreach (string pair in Encoding.UTF8.GetString(body.ToArray()).Split('&'))
             {
                 int eq = pair.IndexOf('=');
-                if (eq > 0) fields[pair.Substring(0, eq)] = pair.Substring(eq + 1);
+                if (eq > 0) fields[WebUtility.UrlDecode(pair.Substring(0, eq))] = WebUtility.UrlDecode(pair.Substring(eq + 1));
             }
             return fields;
         }

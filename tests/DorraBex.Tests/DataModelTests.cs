@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using System.Net;
 using System.Windows.Forms;
@@ -77,6 +78,10 @@ namespace DorraBex.Tests
             Assert.Equal("李医生(忙碌)", tree.Nodes["d2"].Text);
             Assert.Equal("赵医生(离线)", tree.Nodes["d3"].Text);
             Assert.Equal(new[] { "chatting", "switching", "privateoffline" }, tree.Nodes["d2"].Nodes.Cast<TreeNode>().Select(n => n.Name));
+            tree.SelectedNode = tree.Nodes["d2"].Nodes["chatting"];
+            tree.SelectedNode = tree.Nodes["d3"];
+            Assert.Equal(Color.FromArgb(238, 233, 218), tree.Nodes["d2"].Nodes["chatting"].BackColor);
+            Assert.Equal(Color.FromArgb(51, 153, 255), tree.Nodes["d3"].BackColor);
 
             doctors.getDocByDocId("d2").presence = "away";
             Assert.Equal("李医生(离开)", tree.Nodes["d2"].Text);

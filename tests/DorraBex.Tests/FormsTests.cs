@@ -151,6 +151,26 @@ namespace DorraBex.Tests
         }
 
         [Fact]
+        public void ReplyDialogSendsAnEditWithTheTitleFilteredAndTheContentWhole()
+        {
+            PersonalCfg.getPersonalCfg().docid = "d1";
+            PersonalCfg.getPersonalCfg().hospitaljid = "h1";
+            using (TestListener server = new TestListener((ctx, body) => TestListener.write(ctx,
+                TestListener.framed("<id>7</id><sortid>1</sortid><name>改</name><content>改</content>"))).asProxy())
+            using (DicItemDlgForm dlg = new DicItemDlgForm { is_add = false, id = "7", pid = "1" })
+            {
+                field<TextBox>(dlg, "txt_title").Text = "<b>开场</b> 100%";
+                field<TextBox>(dlg, "txt_content").Text = "1+1 <i>50%</i>";
+                typeof(DicItemDlgForm).GetMethod("btn_add_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dlg, new object[] { null, EventArgs.Empty });
+                for (int i = 0; i < 300 && !dlg.isok; i++) Thread.Sleep(100);
+                var f = TestListener.fields(Assert.Single(server.bodies));
+                Assert.Equal(new[] { "set", "7", "1" }, new[] { f["action"], f["id"], f["sortid"] });
+                Assert.Equal("〈b〉开场〈/b〉 100％", f["name"]);
+                Assert.Equal("1+1 <i>50%</i>", f["content"]);
+            }
+        }
+
+        [Fact]
         public void RehintDialogShowsTheNoteAndSendsTheNotice()
         {
             PersonalCfg.getPersonalCfg().docid = "d1";
@@ -164,11 +184,21 @@ namespace DorraBex.Tests
                 Assert.Equal("青霉素过敏", field<TextBox>(dlg, "input_text").Text);
                 Assert.True(field<Button>(dlg, "btn_confirm").Enabled);
 
+                field<Button>(dlg, "btn_confirm").Enabled = false;
+                dataEventArgs refused = new dataEventArgs();
+                refused.state = "server error";
+                refused.value = "";
+                Assert.Equal("修改备注", closedMessageBox(() => dlg.OnHintSetFinished(null, refused)));
+                Assert.True(field<Button>(dlg, "btn_confirm").Enabled);
+                Assert.Empty(server.bodies);
+
                 dlg.OnHintSetFinished(null, reply(""));
                 for (int i = 0; i < 300 && server.bodies.Count == 0; i++) Thread.Sleep(100);
                 Assert.StartsWith("/img/MessageSendAction?tss=", server.paths[0]);
-                Assert.Equal("fromjid=h1@im.clinic-portal.example&tojid=g4@im.clinic-portal.example&message=&extendednode=" +
-                    "<command>rehint</command><docid>d1</docid><name>老王</name><bid>b4</bid><isdoc>true</isdoc>", server.bodies[0]);
+                var f = TestListener.fields(server.bodies[0]);
+                Assert.Equal(new[] { "h1@im.clinic-portal.example", "g4@im.clinic-portal.example", "",
+                    "<command>rehint</command><docid>d1</docid><name>老王</name><bid>b4</bid><isdoc>true</isdoc>" },
+                    new[] { f["fromjid"], f["tojid"], f["message"], f["extendednode"] });
             }
         }
     }

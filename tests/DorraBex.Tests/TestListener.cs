@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Web;
 using DorraBex.DataModel;
 using Xunit;
 
@@ -75,6 +77,14 @@ namespace DorraBex.Tests
         {
             return "[TRANS_BEGIN]<response><response_header><type>OK</type><notice exisit=\"false\"></notice></response_header><response_content>" +
                 content + "</response_content></response>[TRANS_END]";
+        }
+
+        /// <summary>
+        /// A form body's fields as the platform decodes them.
+        /// </summary>
+        public static NameValueCollection fields(string body)
+        {
+            return HttpUtility.ParseQueryString(body, Encoding.UTF8);
         }
 
         /// <summary>

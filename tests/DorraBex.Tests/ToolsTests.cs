@@ -3,6 +3,7 @@ using System.IO.Compression;
 using System.Net;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using DorraBex.DataModel;
 using DorraBex.Tools;
 using Xunit;
@@ -72,6 +73,30 @@ namespace DorraBex.Tests
         }
 
         [Fact]
+        public void WebRequestSendsAnAcceptedPostOnceWhenItsReplyOrCallbackFails()
+        {
+            using (TestListener server = new TestListener((ctx, body) =>
+            {
+                if (ctx.Request.Url.AbsolutePath == "/gzip")
+                    ctx.Response.AddHeader("Content-Encoding", "gzip");
+                TestListener.write(ctx, TestListener.framed(""));
+            }))
+            {
+                dataEventArgs unreadable = post(server.url + "gzip", true);
+                Assert.Equal("server error", unreadable.state);
+                Assert.Single(server.paths);
+
+                int calls = 0;
+                new AsyncWebRequest().RequestHttpPost(server.url + "plain", new MemoryStream(Encoding.UTF8.GetBytes("a=1")),
+                    "application/x-www-form-urlencoded", (s, e) => { calls++; throw new IOException("caller failed"); }, true);
+                for (int i = 0; i < 300 && calls == 0; i++) Thread.Sleep(100);
+                Thread.Sleep(1000);
+                Assert.Equal(1, calls);
+                Assert.Equal(2, server.paths.Count);
+            }
+        }
+
+        [Fact]
         public void AccountsAreStoredInHousewareAndReadBack()
         {
             SqlLiteOperator clear = new SqlLiteOperator("houseware.bin", "delete from account");
@@ -83,13 +108,29 @@ namespace DorraBex.Tests
 
             Assert.True(AccountOperator.getAO().addAccount("zhang", "secret", false, false));
             Assert.True(AccountOperator.getAO().addAccount("wang", "pw'1", true, true));
+            Assert.True(AccountOperator.getAO().addAccount("zhou", "pw2", false, true));
+            Assert.Equal("zhou", AccountOperator.getAO().getDefaultAccount().username);
+            SqlLiteOperator stored = new SqlLiteOperator("houseware.bin", "select password from account");
+            stored.init();
+            var rows = stored.ExecuteWithResult();
+            while (rows.Read())
+                Assert.DoesNotContain(rows.GetString(0), new[] { "secret", "pw'1", "pw2" });
+            rows.Close();
+            stored.close();
+            SqlLiteOperator older = new SqlLiteOperator("houseware.bin", "insert into account values(@username,@password,0,0)");
+            older.init();
+            older.addParameter("@username", "zhao");
+            older.addParameter("@password", "plain");
+            Assert.True(older.ExecuteWithoutResult());
+            older.close();
             shared.SetValue(null, null);
 
             AccountOperator fresh = AccountOperator.getAO();
-            Assert.Equal(2, fresh.getLst().Count);
-            Assert.Equal("wang", fresh.getDefaultAccount().username);
-            Assert.Equal("pw'1", fresh.getDefaultAccount().password);
-            Assert.True(fresh.getDefaultAccount().isrem);
+            Assert.Equal(4, fresh.getLst().Count);
+            Assert.Equal("zhou", fresh.getDefaultAccount().username);
+            Assert.Equal("pw'1", fresh.getAccByUserName("wang").password);
+            Assert.Equal("plain", fresh.getAccByUserName("zhao").password);
+            Assert.True(fresh.getAccByUserName("wang").isrem);
             Assert.False(fresh.getAccByUserName("zhang").isrem);
             Assert.Null(fresh.getAccByUserName("li"));
         }
@@ -107,11 +148,14 @@ namespace DorraBex.Tests
                 Assert.True(answered);
                 Assert.Empty(server.paths);
 
-                dataEventArgs sent = TestListener.wait(cb => new MessageSender("d1", "g5", "b5", cb).StartSentText("<b>你好</b>"));
+                dataEventArgs sent = TestListener.wait(cb => new MessageSender("d1", "g5", "b5", cb).StartSentText("<b>你好</b> 1+1&x=2 100%"));
                 Assert.Equal("ok", sent.state);
                 Assert.StartsWith("/img/MessageSendAction?tss=", server.paths[0]);
-                Assert.Equal("fromjid=h1@im.reception.example&tojid=g5@im.reception.example&message=[b]你好[/b]&extendednode=" +
-                    "<command>chat</command><docid>d1</docid><name>张？三</name><bid>b5</bid><isdoc>true</isdoc>", server.bodies[0]);
+                var f = TestListener.fields(server.bodies[0]);
+                Assert.Equal(new[] { "fromjid", "tojid", "message", "extendednode" }, f.AllKeys);
+                Assert.Equal(new[] { "h1@im.reception.example", "g5@im.reception.example", "[b]你好[/b] 1+1&x=2 100%",
+                    "<command>chat</command><docid>d1</docid><name>张？三</name><bid>b5</bid><isdoc>true</isdoc>" },
+                    new[] { f["fromjid"], f["tojid"], f["message"], f["extendednode"] });
             }
         }
 
@@ -131,7 +175,7 @@ namespace DorraBex.Tests
                 Assert.StartsWith("/im_upload_pic?id=h1&tss=", server.paths[0]);
                 Assert.StartsWith("multipart/form-data; boundary=", server.types[0]);
                 Assert.Contains("filename=\"slofimage.jpg\"", server.bodies[0]);
-                Assert.Contains("&message=[img]http://images.reception.example/im_upload_pic/p1.jpg[/img]&", server.bodies[1]);
+                Assert.Equal("[img]http://images.reception.example/im_upload_pic/p1.jpg[/img]", TestListener.fields(server.bodies[1])["message"]);
 
                 status = "500";
                 dataEventArgs refused = TestListener.wait(cb => new MessageSender("d1", "g6", "b6", cb).StartSentImageFromFile(file));
