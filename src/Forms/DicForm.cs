@@ -339,7 +339,7 @@ namespace DorraBex.Forms
             // 显示对话框
 			inputDialog.ShowDialog(this);
             // 如果输入完毕后点击确认，返回真，否则直接关闭对话框，返回假
-			if (!inputDialog.is0k)
+			if (!inputDialog.isok)
 			{
 				return;
 			}
@@ -574,7 +574,7 @@ namespace DorraBex.Forms
                 // 显示对话框
 				inputDialog.ShowDialog(this);
                 // 判断用户点击的对话框上的按钮，如果点击了确认按钮，返回值为真，否则正常关闭对话框，返回值为假
-				if (!inputDialog.is0k)
+				if (!inputDialog.isok)
 				{
 					return;
 				}

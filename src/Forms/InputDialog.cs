@@ -35,7 +35,7 @@ namespace DorraBex.Forms
         /// <summary>
         /// 只有点击“确定”关闭时为真
         /// </summary>
-        public bool is0k { get; private set; }
+        public bool isok { get; private set; }
 
         /// <summary>
         /// Clean up any resources being used.
@@ -118,7 +118,7 @@ namespace DorraBex.Forms
         public InputDialog()
         {
             this.InitializeComponent();
-            this.is0k = false;
+            this.isok = false;
         }
 
         /// <summary>
@@ -128,7 +128,7 @@ namespace DorraBex.Forms
         /// <param name="e"></param>
         private void btn_confirm_Click(object sender, EventArgs e)
         {
-            this.is0k = true;
+            this.isok = true;
             this.Close();
         }
 
