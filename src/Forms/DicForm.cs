@@ -285,29 +285,29 @@ namespace DorraBex.Forms
 				return;
 			}
             Node node;
-            Node node2;
-			foreach (DicGroup current in dics)
+            Node groupNode;
+			foreach (DicGroup group in dics)
 			{
 				node = new Node(new object[]
 				{
-					current.name
+					group.name
 				});
 				// Node tags take the form "group_<id>" and "item_<id>". Edit, delete and lookup
 				// recover the id with Split('_')[1], so an id containing '_' would be cut short.
 				// For example, "group_12" gives "12".
-				node.Tag = "group_" + current.id;
-				node2 = this.treeListView1.Nodes.Add(node);
-				foreach (DicItem current2 in current)
+				node.Tag = "group_" + group.id;
+				groupNode = this.treeListView1.Nodes.Add(node);
+				foreach (DicItem item in group)
 				{
-					Node node3 = new Node(new object[]
+					Node itemNode = new Node(new object[]
 					{
-						current2.title,
-						current2.text
+						item.title,
+						item.text
 					});
-					node3.Tag = "item_" + current2.id;
-					node2.Nodes.Add(node3);
+					itemNode.Tag = "item_" + item.id;
+					groupNode.Nodes.Add(itemNode);
 				}
-				node2.ExpandAll();
+				groupNode.ExpandAll();
 			}
 			this.setEffective(true);
 			// Focus is cleared after a reload so that New Reply, Edit and Delete act only on a
@@ -392,22 +392,22 @@ namespace DorraBex.Forms
 				this.setEffective(true);
 				return;
 			}
-			string elementData = basedPaser.getElementData("/response/response_content/sortid", "");
-			string elementData2 = basedPaser.getElementData("/response/response_content/sort", "");
+			string sortid = basedPaser.getElementData("/response/response_content/sortid", "");
+			string sort = basedPaser.getElementData("/response/response_content/sort", "");
             // 如果返回的目录信息为空，重新加载词库
-			if (elementData == null || elementData.Equals("") || elementData2 == null || elementData2.Equals(""))
+			if (sortid == null || sortid.Equals("") || sort == null || sort.Equals(""))
 			{
 				MessageBox.Show("添加分组完成。", "服务", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 				this.setEffective(true);
 				this.RefreshDic();
 				return;
 			}
-			Node value = new Node(new object[]
+			Node groupNode = new Node(new object[]
 			{
-				elementData2
+				sort
 			});
-			value.Tag = "group_" + elementData;
-			this.treeListView1.Nodes.Add(value);
+			groupNode.Tag = "group_" + sortid;
+			this.treeListView1.Nodes.Add(groupNode);
 			this.setEffective(true);
 			// When the new group is the only node in the tree, the whole library is reloaded from
 			// the server.
@@ -471,25 +471,25 @@ namespace DorraBex.Forms
             // 获取快捷回复标题
 			string title = dicItemDlgForm.title;
             // 获取快捷回复内容
-			string title2 = dicItemDlgForm.content;
+			string content = dicItemDlgForm.content;
             // 获取当前快捷回复需要存储的节点位置
-			Node nodeById = this.getNodeById(pid, true);
+			Node groupNode = this.getNodeById(pid, true);
 			// If the group is no longer in the tree, for example after a reload, the saved reply
 			// is not shown locally until the next refresh.
-			if (nodeById == null)
+			if (groupNode == null)
 			{
 				return;
 			}
             // 将快捷回复添加到存储节点下
-			Node value = new Node(new object[]
+			Node itemNode = new Node(new object[]
 			{
 				title,
-				title2
+				content
 			});
-			value.Tag = "item_" + id;
+			itemNode.Tag = "item_" + id;
 			// The new item appears at the end of its group, whatever its position in the server's
 			// list.
-			nodeById.Nodes.Add(value);
+			groupNode.Nodes.Add(itemNode);
 		}
 
         /// <summary>
@@ -643,28 +643,28 @@ namespace DorraBex.Forms
                 // 获取快捷回复的标题
 				string title = dicItemDlgForm.title;
                 // 获取快捷回复的内容
-				string title2 = dicItemDlgForm.content;
+				string content = dicItemDlgForm.content;
                 // 获取当前快捷回复放在哪个目录下的信息
-				Node nodeById = this.getNodeById(pid, true);
-				if (nodeById == null)
+				Node groupNode = this.getNodeById(pid, true);
+				if (groupNode == null)
 				{
 					return;
 				}
-				nodeById = null;
+				groupNode = null;
                 // 根据前面获取的id，在树上找到与其匹配的节点
-				Node nodeById2 = this.getNodeById(id, false);
-				if (nodeById2 == null)
+				Node itemNode = this.getNodeById(id, false);
+				if (itemNode == null)
 				{
 					return;
 				}
                 // 将快捷回复的标题和内容写到节点对象中。
-				nodeById2.Tag = "item_" + id;
+				itemNode.Tag = "item_" + id;
 				// Column 0 holds the title and column 1 holds the content, matching the order used
 				// when the tree is built.
-				nodeById2.SetData(new object[]
+				itemNode.SetData(new object[]
 				{
 					title,
-					title2
+					content
 				});
 			}
 		}
@@ -694,9 +694,9 @@ namespace DorraBex.Forms
 				this.setEffective(true);
 				return;
 			}
-			string elementData = basedPaser.getElementData("/response/response_content/sortid", "");
-			string elementData2 = basedPaser.getElementData("/response/response_content/sort", "");
-			if (elementData == null || elementData.Equals("") || elementData2 == null || elementData2.Equals(""))
+			string sortid = basedPaser.getElementData("/response/response_content/sortid", "");
+			string sort = basedPaser.getElementData("/response/response_content/sort", "");
+			if (sortid == null || sortid.Equals("") || sort == null || sort.Equals(""))
 			{
 				MessageBox.Show("修改分组完成。", "服务", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 				this.setEffective(true);
@@ -704,7 +704,7 @@ namespace DorraBex.Forms
 				return;
 			}
             // 根据id在树上找到对应的分组节点，更改分组名称
-			Node nodeById = this.getNodeById(elementData, true);
+			Node nodeById = this.getNodeById(sortid, true);
 			if (nodeById == null)
 			{
 				this.setEffective(true);
@@ -713,9 +713,9 @@ namespace DorraBex.Forms
 			// A group row has only the title column, so it gets a one-element data array.
 			nodeById.SetData(new object[]
 			{
-				elementData2
+				sort
 			});
-			nodeById.Tag = "group_" + elementData;
+			nodeById.Tag = "group_" + sortid;
 			this.setEffective(true);
 		}
 
@@ -764,14 +764,14 @@ namespace DorraBex.Forms
 			{
                 // 如果选中的节点是回复节点
                 // 确认弹出框
-				DialogResult dialogResult2 = MessageBox.Show("是否确认要删除快捷回复  [" + (string)focusedNode[0] + "] ?", "删除", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
-				if (dialogResult2 != DialogResult.Yes)
+				DialogResult dialogResult = MessageBox.Show("是否确认要删除快捷回复  [" + (string)focusedNode[0] + "] ?", "删除", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+				if (dialogResult != DialogResult.Yes)
 				{
 					return;
 				}
 				this.setEffective(false);
                 // 设置request拥有的内容
-				string data2 = string.Concat(new string[]
+				string data = string.Concat(new string[]
 				{
 					"jid=",
 					PersonalCfg.getPersonalCfg().hospitaljid.ToString(),
@@ -783,10 +783,10 @@ namespace DorraBex.Forms
 						'_'
 					})[1]
 				});
-				Stream stream2 = new MemoryStream(Encoding.Default.GetBytes(data2));
-				AsyncWebRequest asyncWebRequest2 = new AsyncWebRequest();
+				Stream stream = new MemoryStream(Encoding.Default.GetBytes(data));
+				AsyncWebRequest asyncWebRequest = new AsyncWebRequest();
                 // 向服务器请求删除相应的回复，请求完成后执行OnKillDicFinish方法
-				asyncWebRequest2.RequestHttpPost("http://www.service.example/ims/weapons.html", stream2, "application/x-www-form-urlencoded", new dataEventHandler(this.OnKillDicFinish), true);
+				asyncWebRequest.RequestHttpPost("http://www.service.example/ims/weapons.html", stream, "application/x-www-form-urlencoded", new dataEventHandler(this.OnKillDicFinish), true);
 			}
 		}
 
@@ -815,8 +815,8 @@ namespace DorraBex.Forms
 				this.setEffective(true);
 				return;
 			}
-			string elementData = basedPaser.getElementData("/response/response_content/sortid", "");
-			if (elementData == null || elementData.Equals(""))
+			string sortid = basedPaser.getElementData("/response/response_content/sortid", "");
+			if (sortid == null || sortid.Equals(""))
 			{
 				MessageBox.Show("删除分组完成。", "服务", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 				this.setEffective(true);
@@ -825,7 +825,7 @@ namespace DorraBex.Forms
 			}
 			// If the deleted group is no longer in the tree, the library is reloaded to
 			// resynchronise with the server.
-			Node nodeById = this.getNodeById(elementData, true);
+			Node nodeById = this.getNodeById(sortid, true);
 			if (nodeById == null)
 			{
 				this.setEffective(true);
@@ -868,8 +868,8 @@ namespace DorraBex.Forms
 				this.setEffective(true);
 				return;
 			}
-			string elementData = basedPaser.getElementData("/response/response_content/id", "");
-			if (elementData == null || elementData.Equals(""))
+			string id = basedPaser.getElementData("/response/response_content/id", "");
+			if (id == null || id.Equals(""))
 			{
 				MessageBox.Show("删除快捷回复完成。", "服务", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 				this.setEffective(true);
@@ -878,7 +878,7 @@ namespace DorraBex.Forms
 			}
 			// If the deleted reply is not found, the controls are re-enabled without a reload,
 			// unlike group deletion.
-			Node nodeById = this.getNodeById(elementData, false);
+			Node nodeById = this.getNodeById(id, false);
 			if (nodeById == null)
 			{
 				this.setEffective(true);
