@@ -349,15 +349,7 @@ namespace DorraBex.Forms
             // 获取输入的新建目录信息
 			string value = inputDialog.value;
             // 设置 request 包含内容
-			string data = string.Concat(new string[]
-			{
-				"jid=",
-				PersonalCfg.getPersonalCfg().hospitaljid.ToString(),
-				"&docid=",
-				PersonalCfg.getPersonalCfg().docid.ToString(),
-				"&action=addsort&sort=",
-				HttpUtility.UrlEncode(value.Trim().Replace('<', '〈').Replace('>', '〉').Replace('%', '％').Replace('&', '＆').Replace('"', '“'), Encoding.Default)
-			});
+			string data = "jid=" + PersonalCfg.getPersonalCfg().hospitaljid + "&docid=" + PersonalCfg.getPersonalCfg().docid + "&action=addsort&sort=" + HttpUtility.UrlEncode(value.Trim().Replace('<', '〈').Replace('>', '〉').Replace('%', '％').Replace('&', '＆').Replace('"', '“'), Encoding.Default);
 			// The form body is built by concatenation, with the name form-encoded, so no character
 			// of it can split a field or start an escape. The name also has '&', '%' and markup
 			// swapped for full-width forms: for example, "A&B" is kept as "A＆B".
@@ -450,10 +442,7 @@ namespace DorraBex.Forms
             // 设定界面标题
 			dicItemDlgForm.caption = "添加快捷回复";
             // 加载目录的id（因为添加快捷回复的时候，要将该快捷回复添加到某个目录下）
-			dicItemDlgForm.pid = node.Tag.ToString().Split(new char[]
-			{
-				'_'
-			})[1];
+			dicItemDlgForm.pid = node.Tag.ToString().Split('_')[1];
             // 加载目录名称
 			dicItemDlgForm.txt_group.Text = (string)node[0];
 			node = null;
@@ -584,20 +573,7 @@ namespace DorraBex.Forms
                 // 获取用户输入的内容
 				string value = inputDialog.value;
                 // 构造request中包含的内容
-				string data = string.Concat(new string[]
-				{
-					"jid=",
-					PersonalCfg.getPersonalCfg().hospitaljid.ToString(),
-					"&docid=",
-					PersonalCfg.getPersonalCfg().docid.ToString(),
-					"&action=setsort&sort=",
-					HttpUtility.UrlEncode(value.Replace('&', '＆'), Encoding.Default),
-					"&sortid=",
-					focusedNode.Tag.ToString().Split(new char[]
-					{
-						'_'
-					})[1]
-				});
+				string data = "jid=" + PersonalCfg.getPersonalCfg().hospitaljid + "&docid=" + PersonalCfg.getPersonalCfg().docid + "&action=setsort&sort=" + HttpUtility.UrlEncode(value.Replace('&', '＆'), Encoding.Default) + "&sortid=" + focusedNode.Tag.ToString().Split('_')[1];
 				Stream stream = new MemoryStream(Encoding.Default.GetBytes(data));
 				AsyncWebRequest asyncWebRequest = new AsyncWebRequest();
                 // 异步向服务器发送请求
@@ -611,15 +587,9 @@ namespace DorraBex.Forms
                 // 设置当前操作为修改状态
 				dicItemDlgForm.is_add = false;
                 // 设置快捷回复的id
-				dicItemDlgForm.id = focusedNode.Tag.ToString().Split(new char[]
-				{
-					'_'
-				})[1];
+				dicItemDlgForm.id = focusedNode.Tag.ToString().Split('_')[1];
                 // 设置目录的id
-				dicItemDlgForm.pid = focusedNode.Parent.Tag.ToString().Split(new char[]
-				{
-					'_'
-				})[1];
+				dicItemDlgForm.pid = focusedNode.Parent.Tag.ToString().Split('_')[1];
                 // 设置快捷回复的标题
 				dicItemDlgForm.title = (string)focusedNode[0];
                 // 设置快捷回复的内容
@@ -743,18 +713,7 @@ namespace DorraBex.Forms
 				}
 				this.setEffective(false);
                 // 设置request拥有的内容
-				string data = string.Concat(new string[]
-				{
-					"jid=",
-					PersonalCfg.getPersonalCfg().hospitaljid.ToString(),
-					"&docid=",
-					PersonalCfg.getPersonalCfg().docid.ToString(),
-					"&action=deletesort&sortid=",
-					focusedNode.Tag.ToString().Split(new char[]
-					{
-						'_'
-					})[1]
-				});
+				string data = "jid=" + PersonalCfg.getPersonalCfg().hospitaljid + "&docid=" + PersonalCfg.getPersonalCfg().docid + "&action=deletesort&sortid=" + focusedNode.Tag.ToString().Split('_')[1];
 				Stream stream = new MemoryStream(Encoding.Default.GetBytes(data));
 				AsyncWebRequest asyncWebRequest = new AsyncWebRequest();
                 // 向服务器请求删除相应的分组，请求完成后执行OnKillGroupFinish方法
@@ -771,18 +730,7 @@ namespace DorraBex.Forms
 				}
 				this.setEffective(false);
                 // 设置request拥有的内容
-				string data = string.Concat(new string[]
-				{
-					"jid=",
-					PersonalCfg.getPersonalCfg().hospitaljid.ToString(),
-					"&docid=",
-					PersonalCfg.getPersonalCfg().docid.ToString(),
-					"&action=delete&id=",
-					focusedNode.Tag.ToString().Split(new char[]
-					{
-						'_'
-					})[1]
-				});
+				string data = "jid=" + PersonalCfg.getPersonalCfg().hospitaljid + "&docid=" + PersonalCfg.getPersonalCfg().docid + "&action=delete&id=" + focusedNode.Tag.ToString().Split('_')[1];
 				Stream stream = new MemoryStream(Encoding.Default.GetBytes(data));
 				AsyncWebRequest asyncWebRequest = new AsyncWebRequest();
                 // 向服务器请求删除相应的回复，请求完成后执行OnKillDicFinish方法
